@@ -1,0 +1,33 @@
+using UnityEngine;
+using UnityEngine.Networking;
+using RoR2;
+using R2API;
+using R2API.Networking;
+using R2API.Networking.Interfaces;
+using EntityStates;
+using HG;
+using RoR2.CharacterAI;
+
+namespace PlayableDevastator
+{
+    internal class FixStupidCollider : MonoBehaviour
+    {
+        private void OnEnable()
+        {
+            CapsuleCollider component = base.GetComponent<CapsuleCollider>();
+            component.radius = 2f;
+            component.height = 3f;
+        }
+    }
+
+
+
+    internal class DisplayController : MonoBehaviour
+    {
+        private void OnEnable()
+        {
+            base.transform.localPosition = new Vector3(0f, 1.5f, 0f);
+            base.transform.localRotation = Quaternion.Euler(0f, 345f, 0f);
+        }
+    }
+}
