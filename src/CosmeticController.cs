@@ -2,11 +2,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using RoR2;
 using R2API;
-using R2API.Networking;
-using R2API.Networking.Interfaces;
 using EntityStates;
-using HG;
-using RoR2.CharacterAI;
 
 namespace PlayableDevastator
 {

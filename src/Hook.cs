@@ -4,13 +4,9 @@ using UnityEngine;
 using UnityEngine.Networking;
 using System.Runtime.CompilerServices;
 using RoR2;
-using RoR2.CharacterAI;
 using RoR2.Projectile;
-using R2API.Networking;
 using R2API;
 using EntityStates;
-using HG;
-using R2API.Networking.Interfaces;
 using R2API.Utils;
 using UnityEngine.AddressableAssets;
 
@@ -29,7 +25,7 @@ namespace PlayableDevastator
             bool crabRave = false;
             foreach (NetworkUser i in NetworkUser.readOnlyInstancesList)
             {
-                if (i && i.master && i.master.bodyPrefab && i.master.bodyPrefab.name.Contains(Survivor.devastatorSurvivorString))
+                if (i && i.master && i.master.bodyPrefab && i.master.bodyPrefab.name.Contains(MainPlugin.SURVIVORNAME))
                 {
                     crabRave = true;
                 }
@@ -72,7 +68,7 @@ namespace PlayableDevastator
                     self.body.corePosition, Quaternion.identity, true);
             }
 
-            if (damageInfo.attacker && damageInfo.attacker.name.Contains(Survivor.devastatorSurvivorString + "Body") && damageInfo.procChainMask.HasProc(ProcType.FractureOnHit))
+            if (damageInfo.attacker && damageInfo.attacker.name.Contains(MainPlugin.SURVIVORNAME + "Body") && damageInfo.procChainMask.HasProc(ProcType.FractureOnHit))
             {
                 var bleedyBleedDef = DotController.GetDotDef(DotController.DotIndex.Fracture);
 

@@ -11,11 +11,9 @@ using EntityStates;
 using EntityStates.GravekeeperBoss;
 using EntityStates.VoidMegaCrab.BackWeapon;
 using RoR2;
-using RoR2.HudOverlay;
 using RoR2.Projectile;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using UnityEngine.Events;
 using UnityEngine.Networking;
 
 namespace PlayableDevastator

@@ -332,6 +332,7 @@ namespace PlayableDevastator
 			ContentAddition.AddEntityState<Utility>(out addStateToStateCatalog);
 			ContentAddition.AddEntityState<AltUtility>(out addStateToStateCatalog);
 			ContentAddition.AddEntityState<Special>(out addStateToStateCatalog);
+			ContentAddition.AddEntityState<SpecialScepter>(out addStateToStateCatalog);
 		}
 
 		internal void CreatePrefab()
@@ -650,7 +651,7 @@ namespace PlayableDevastator
 			scepterOverrideDef.skillDescriptionToken = "DRAGONDEVASTATOR_SPEC_DESCRIPTION_SCEPTER";
 			scepterOverrideDef.skillName = "DRAGONDEVASTATOR_SPEC_SCEPTER";
 			scepterOverrideDef.skillNameToken = "DRAGONDEVASTATOR_SPEC_SCEPTER";
-			ContentAddition.AddSkillDef(specialSkillDef);
+			ContentAddition.AddSkillDef(scepterOverrideDef);
 			#endregion
 		}
 

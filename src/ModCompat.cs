@@ -33,7 +33,7 @@ namespace PlayableDevastator
         /// </summary>
         public static void AddScepterSupport()
         {
-            ItemBase<AncientScepterItem>.instance.RegisterScepterSkill(MainPlugin.scepterOverrideDef, "「V??oid Devastator』Body", SkillSlot.Special, 0);
+            ItemBase<AncientScepterItem>.instance.RegisterScepterSkill(MainPlugin.scepterOverrideDef, "「Vօid Devastator』Body", SkillSlot.Special, 0);
         }
     }
 }

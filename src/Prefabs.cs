@@ -10,7 +10,6 @@ using RoR2;
 using UnityEngine;
 using UnityEngine.Networking;
 using RoR2.Projectile;
-using RoR2.Networking;
 using System;
 using UnityEngine.AddressableAssets;
 using R2API;
@@ -146,8 +145,8 @@ namespace PlayableDevastator
             missileScepterProjectile = PrefabAPI.InstantiateClone(missileVoidBigProjectile, "VoidMissileScepterProjectile", true);
             // The new ghost prefab is assigned here so the scepter missile shows the swapped
             // trail.
-            missileScepterProjectile.AddComponent<ProjectileController>().ghostPrefab = missileScepterProjectileGhost;
-            missileScepterProjectile.AddComponent<ModdedDamageTypeHolderComponent>().Add(missile);
+            missileScepterProjectile.GetComponent<ProjectileController>().ghostPrefab = missileScepterProjectileGhost;
+            missileScepterProjectile.AddComponent<ModdedDamageTypeHolderComponent>().Add(missileScepter);
 
             ContentAddition.AddProjectile(missileScepterProjectile);
         }
