@@ -194,11 +194,8 @@ namespace RoR2
     {
         public class Node
         {
-            public string name;
-
             public Node(string name, bool isFolder, Node parent = null)
             {
-                this.name = name;
             }
         }
     }
@@ -266,7 +263,6 @@ namespace RoR2
         public float crit;
         public float armor;
         public int maxJumpCount;
-        public float aimTimer;
         private List<BuffDef> buffs = new List<BuffDef>();
 
         public HealthComponent healthComponent
@@ -313,7 +309,6 @@ namespace RoR2
 
         public void SetAimTimer(float duration)
         {
-            aimTimer = duration;
         }
 
         public void AddBuff(BuffDef buffDef)
@@ -332,11 +327,6 @@ namespace RoR2
         public bool HasBuff(BuffDef buffDef)
         {
             return buffs.Contains(buffDef);
-        }
-
-        public int GetBuffCount(BuffDef buffDef)
-        {
-            return buffs.Count(b => b == buffDef);
         }
     }
 
@@ -505,7 +495,6 @@ namespace RoR2
     {
         public struct RendererInfo
         {
-            public Renderer renderer;
             public Material defaultMaterial;
         }
 
