@@ -127,9 +127,8 @@ namespace UnityEngine
             }
             if (value.GetType().IsValueType)
             {
-                object boxed = value;
-                CopyFields(boxed, value, map);
-                return boxed;
+                // value is a fresh box, so its fields are remapped in place.
+                CopyFields(value, value, map);
             }
             return value;
         }
