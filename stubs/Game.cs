@@ -745,8 +745,9 @@ namespace RoR2
         private static GameObject Projectile(string name, float speed, float lifetime, float blastRadius)
         {
             GameObject projectile = Prefab(name, typeof(UnityEngine.Networking.NetworkIdentity), typeof(ProjectileController), typeof(ProjectileDamage), typeof(ProjectileSimple));
-            projectile.GetComponent<ProjectileSimple>().desiredForwardSpeed = speed;
-            projectile.GetComponent<ProjectileSimple>().lifetime = lifetime;
+            ProjectileSimple simple = projectile.GetComponent<ProjectileSimple>();
+            simple.desiredForwardSpeed = speed;
+            simple.lifetime = lifetime;
             if (blastRadius > 0f)
             {
                 ProjectileImpactExplosion explosion = projectile.AddComponent<ProjectileImpactExplosion>();

@@ -35,7 +35,7 @@ namespace UnityEngine
             GameObject gameObject = original as GameObject ?? (original as Component)?.gameObject;
             if (gameObject == null)
             {
-                T copy = (T)original.MemberwiseClone();
+                T copy = (T)FormatterServices.GetUninitializedObject(original.GetType());
                 CopyFields(copy, original, new Dictionary<object, object>());
                 copy.name = original.name + "(Clone)";
                 return copy;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using AncientScepter;
@@ -32,7 +33,7 @@ public class DevastatorTests
 
     private static SkillLocator Skills => Host.player.GetComponent<SkillLocator>();
 
-    private static System.Collections.Generic.List<GameObject> Fired => ProjectileManager.instance.firedProjectiles;
+    private static List<GameObject> Fired => ProjectileManager.instance.firedProjectiles;
 
     private static void TickUntil(Func<bool> done)
     {
