@@ -147,13 +147,21 @@ namespace PlayableDevastator
 
     class SpecialScepter : EntityStates.VoidMegaCrab.BackWeapon.FireVoidMissiles
     {
+        private float previousDurationBetweenMissiles;
         public override void OnEnter()
         {
             EntityStates.VoidMegaCrab.BackWeapon.FireVoidMissiles.projectilePrefab = Prefabs.missileScepterProjectile;
             // Also a shared static field; it is set here to 0.1 between missiles for the scepter
-            // volley.
+            // volley and put back on exit.
+            previousDurationBetweenMissiles = EntityStates.VoidMegaCrab.BackWeapon.FireVoidMissiles.baseDurationBetweenMissiles;
             EntityStates.VoidMegaCrab.BackWeapon.FireVoidMissiles.baseDurationBetweenMissiles = 0.1f;
             base.OnEnter();
+        }
+
+        public override void OnExit()
+        {
+            EntityStates.VoidMegaCrab.BackWeapon.FireVoidMissiles.baseDurationBetweenMissiles = previousDurationBetweenMissiles;
+            base.OnExit();
         }
     }
 

@@ -196,6 +196,7 @@ public class DevastatorTests
         Assert.Equal(FireVoidMissiles.missileCount, Fired.Count(p => p.name == "VoidMissileScepterProjectile(Clone)"));
         Assert.All(Fired.Where(p => p.name.StartsWith("VoidMissileStuck")), p => Assert.Equal(6f, p.GetComponent<ProjectileImpactExplosion>().blastRadius));
         Assert.Contains(Fired, p => p.name.StartsWith("VoidMissileStuck"));
+        Assert.Equal(0.2f, FireVoidMissiles.baseDurationBetweenMissiles);
     }
 
     [Fact]
