@@ -1322,12 +1322,10 @@ namespace RoR2.Projectile
         public void FireProjectile(GameObject prefab, Vector3 position, Quaternion rotation, GameObject owner, float damage, float force, bool crit, DamageColorIndex damageColorIndex = DamageColorIndex.Default, GameObject target = null, float speedOverride = -1f)
         {
             GameObject projectile = UnityEngine.Object.Instantiate(prefab, position, rotation);
-            foreach (ProjectileController controller in projectile.GetComponents<ProjectileController>())
-            {
-                controller.owner = owner;
-                controller.teamIndex = TeamComponent.GetObjectTeam(owner);
-                controller.speed = speedOverride >= 0f ? speedOverride : projectile.GetComponent<ProjectileSimple>().desiredForwardSpeed;
-            }
+            ProjectileController controller = projectile.GetComponent<ProjectileController>();
+            controller.owner = owner;
+            controller.teamIndex = TeamComponent.GetObjectTeam(owner);
+            controller.speed = speedOverride >= 0f ? speedOverride : projectile.GetComponent<ProjectileSimple>().desiredForwardSpeed;
             ProjectileDamage projectileDamage = projectile.GetComponent<ProjectileDamage>();
             projectileDamage.damage = damage;
             projectileDamage.force = force;
