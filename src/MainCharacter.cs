@@ -94,20 +94,19 @@ namespace PlayableDevastator
             // the projectile.
             Util.PlaySound(attackSound, base.gameObject);
             base.characterBody.SetAimTimer(3f);
-            if ((bool)muzzleflashEffectPrefab)
+            if (muzzleflashEffectPrefab)
             {
                 EffectManager.SimpleMuzzleFlash(muzzleflashEffectPrefab, base.gameObject, muzzleName, transmit: false);
             }
             if (base.isAuthority)
             {
                 Ray aimRay = GetAimRay();
-                int leftRightBeamSpreadValue = Mathf.FloorToInt(projectilesFired - (float)(projectileCount - 1) / 2f);
                 // The yaw and pitch offsets are each drawn from minus spread to spread and then
                 // halved; with a spread of 4, each falls within 2 degrees either side of the aim
                 // ray.
-                float num = UnityEngine.Random.Range(0f - spread, spread) / 2f;
-                float pitch = UnityEngine.Random.Range(0f - spread, spread) / 2f;
-                Vector3 forward = Util.ApplySpread(aimRay.direction, 0f, 0f, 1f, 1f, pitch, num);
+                float pitch = UnityEngine.Random.Range(-spread, spread) / 2f;
+                float yaw = UnityEngine.Random.Range(-spread, spread) / 2f;
+                Vector3 forward = Util.ApplySpread(aimRay.direction, 0f, 0f, 1f, 1f, yaw, pitch);
                 Vector3 position = muzzleTransform.position;
                 // Crit is rolled per projectile, so one volley can mix crits and normal hits.
                 ProjectileManager.instance.FireProjectile(projectilePrefab, position, Util.QuaternionSafeLookRotation(forward), base.gameObject, damageStat * damageCoefficient, force, Util.CheckRoll(critStat, base.characterBody.master));
@@ -183,22 +182,20 @@ namespace PlayableDevastator
             blinkVector = GetBlinkVector();
             EffectManager.SimpleEffect(Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Brother/BrotherDashEffect.prefab").WaitForCompletion(), base.characterBody.corePosition, Util.QuaternionSafeLookRotation(base.characterDirection.forward, Vector3.up), transmit: false);
             Transform modelTransform = GetModelTransform();
-            if ((bool)modelTransform)
+            if (modelTransform)
             {
                 hurtboxGroup = modelTransform.GetComponent<HurtBoxGroup>();
-                if ((bool)hurtboxGroup)
+                if (hurtboxGroup)
                 {
                     // Raising the deactivator counter turns the model's hurtboxes off for the
                     // dash. OnExit lowers it by one, so the two steps must stay paired.
-                    HurtBoxGroup hurtBoxGroup = hurtboxGroup;
-                    int num = hurtBoxGroup.hurtBoxesDeactivatorCounter + 1;
-                    hurtBoxGroup.hurtBoxesDeactivatorCounter = num;
+                    hurtboxGroup.hurtBoxesDeactivatorCounter++;
                 }
-                PrintController component = modelTransform.GetComponent<PrintController>();
-                if ((bool)component)
+                PrintController printController = modelTransform.GetComponent<PrintController>();
+                if (printController)
                 {
-                    component.printTime = 0.8f;
-                    component.enabled = true;
+                    printController.printTime = 0.8f;
+                    printController.enabled = true;
                 }
             }
         }
@@ -216,7 +213,7 @@ namespace PlayableDevastator
             {
                 outer.SetNextStateToMain();
             }
-            if ((bool)base.characterMotor && (bool)base.characterDirection)
+            if (base.characterMotor && base.characterDirection)
             {
                 // Velocity is cleared every tick and movement is applied as root motion, so
                 // earlier momentum does not carry into the dash path.
@@ -228,11 +225,9 @@ namespace PlayableDevastator
         public override void OnExit()
         {
             base.OnExit();
-            if ((bool)hurtboxGroup)
+            if (hurtboxGroup)
             {
-                HurtBoxGroup hurtBoxGroup = hurtboxGroup;
-                int num = hurtBoxGroup.hurtBoxesDeactivatorCounter - 1;
-                hurtBoxGroup.hurtBoxesDeactivatorCounter = num;
+                hurtboxGroup.hurtBoxesDeactivatorCounter--;
             }
             // The effect plays locally on each instance, while only the authority fires the blast,
             // so it lands once.
@@ -279,15 +274,13 @@ namespace PlayableDevastator
         {
             base.OnEnter();
             Util.PlaySound("Play_voidman_shift_end", base.gameObject);
-            bool flag = this.cameraTargetParams;
-            if (flag)
+            if (this.cameraTargetParams)
             {
                 // Switches the camera to the aura aim mode; OnExit disposes the request to restore
                 // the camera.
                 this.request = this.cameraTargetParams.RequestAimType(CameraTargetParams.AimType.Aura);
             }
-            bool active = NetworkServer.active;
-            if (active)
+            if (NetworkServer.active)
             {
                 // The buff and bubble are created only on the server, and the bubble is spawned as
                 // a networked attachment on the body.
@@ -301,8 +294,7 @@ namespace PlayableDevastator
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-            bool flag = base.fixedAge >= this.duration && base.isAuthority;
-            if (flag)
+            if (base.fixedAge >= this.duration && base.isAuthority)
             {
                 this.outer.SetNextStateToMain();
             }
@@ -311,15 +303,13 @@ namespace PlayableDevastator
         public override void OnExit()
         {
             base.OnExit();
-            bool flag = this.cameraTargetParams;
-            if (flag)
+            if (this.cameraTargetParams)
             {
                 this.request.Dispose();
             }
             // Cleanup runs only on the server and needs the attachment that OnEnter stored; the
             // buff is removed and the bubble destroyed together.
-            bool flag2 = NetworkServer.active && this.attachment;
-            if (flag2)
+            if (NetworkServer.active && this.attachment)
             {
                 this.characterBody.RemoveBuff(Prefabs.shieldBuff);
                 Destroy(this.attachment.gameObject);

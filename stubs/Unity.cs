@@ -477,14 +477,6 @@ namespace UnityEngine
         }
     }
 
-    public static class Mathf
-    {
-        public static int FloorToInt(float f)
-        {
-            return (int)Math.Floor(f);
-        }
-    }
-
     public static class Random
     {
         private static System.Random generator = new System.Random(1);
