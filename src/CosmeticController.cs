@@ -10,9 +10,9 @@ namespace PlayableDevastator
     {
         private void OnEnable()
         {
-            CapsuleCollider component = base.GetComponent<CapsuleCollider>();
-            component.radius = 2f;
-            component.height = 3f;
+            CapsuleCollider capsule = base.GetComponent<CapsuleCollider>();
+            capsule.radius = 2f;
+            capsule.height = 3f;
         }
     }
 

@@ -23,9 +23,9 @@ namespace PlayableDevastator
         private static void Run_onRunStartGlobal(Run obj)
         {
             bool crabRave = false;
-            foreach (NetworkUser i in NetworkUser.readOnlyInstancesList)
+            foreach (NetworkUser networkUser in NetworkUser.readOnlyInstancesList)
             {
-                if (i && i.master && i.master.bodyPrefab && i.master.bodyPrefab.name.Contains(MainPlugin.SURVIVORNAME))
+                if (networkUser && networkUser.master && networkUser.master.bodyPrefab && networkUser.master.bodyPrefab.name.Contains(MainPlugin.SURVIVORNAME))
                 {
                     crabRave = true;
                 }
@@ -70,17 +70,17 @@ namespace PlayableDevastator
 
             if (damageInfo.attacker && damageInfo.attacker.name.Contains(MainPlugin.SURVIVORNAME + "Body") && damageInfo.procChainMask.HasProc(ProcType.FractureOnHit))
             {
-                var bleedyBleedDef = DotController.GetDotDef(DotController.DotIndex.Fracture);
+                var fractureDotDef = DotController.GetDotDef(DotController.DotIndex.Fracture);
 
-                DotController.InflictDot(self.body.gameObject, damageInfo.attacker, DotController.DotIndex.Fracture, bleedyBleedDef.interval, 1f);
+                DotController.InflictDot(self.body.gameObject, damageInfo.attacker, DotController.DotIndex.Fracture, fractureDotDef.interval, 1f);
             }
 
             if (self.body && DamageAPI.HasModdedDamageType(damageInfo, Prefabs.collapse) && NetworkServer.active)
             {
-                var bleedyBleedDef = DotController.GetDotDef(DotController.DotIndex.Fracture);
+                var fractureDotDef = DotController.GetDotDef(DotController.DotIndex.Fracture);
 
-                DotController.InflictDot(self.body.gameObject, damageInfo.attacker, DotController.DotIndex.Fracture, bleedyBleedDef.interval, 1f);
-                DotController.InflictDot(self.body.gameObject, damageInfo.attacker, DotController.DotIndex.Fracture, bleedyBleedDef.interval, 1f);
+                DotController.InflictDot(self.body.gameObject, damageInfo.attacker, DotController.DotIndex.Fracture, fractureDotDef.interval, 1f);
+                DotController.InflictDot(self.body.gameObject, damageInfo.attacker, DotController.DotIndex.Fracture, fractureDotDef.interval, 1f);
             }
 
             if (attackerBody && self.body && NetworkServer.active)

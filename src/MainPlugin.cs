@@ -736,8 +736,8 @@ namespace PlayableDevastator
 
 			ContentAddition.AddMaster(doppelganger);
 
-			CharacterMaster component = doppelganger.GetComponent<CharacterMaster>();
-			component.bodyPrefab = characterPrefab;
+			CharacterMaster master = doppelganger.GetComponent<CharacterMaster>();
+			master.bodyPrefab = characterPrefab;
 		}
 	}
 }

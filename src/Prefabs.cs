@@ -77,16 +77,16 @@ namespace PlayableDevastator
             Renderer activeVisualRenderer = activeVisualTransform.GetComponent<Renderer>();
             activeVisualRenderer.sharedMaterials = new Material[1] { Addressables.LoadAssetAsync<Material>("RoR2/DLC1/VoidRaidCrab/matVoidRaidCrabTripleBeamSphere2.mat").WaitForCompletion() };
 
-            GameObject megacrabVoidBlackCannonImpact = Addressables.LoadAssetAsync<GameObject>("RoR2/DLC1/VoidMegaCrab/MegaCrabBlackCannonProjectile.prefab").WaitForCompletion();
+            GameObject megaCrabBlackCannonProjectile = Addressables.LoadAssetAsync<GameObject>("RoR2/DLC1/VoidMegaCrab/MegaCrabBlackCannonProjectile.prefab").WaitForCompletion();
             // The black cannon projectile is reused as a non-networked effect that lasts one
             // second and plays the explode sound; the dash plays it locally when it ends.
-            dashEffect = PrefabAPI.InstantiateClone(megacrabVoidBlackCannonImpact, "VoidDashExplosionEffect", false);
+            dashEffect = PrefabAPI.InstantiateClone(megaCrabBlackCannonProjectile, "VoidDashExplosionEffect", false);
             Utils.RegisterEffect(dashEffect, 1f, "Play_voidman_m2_explode");
 
             GameObject missileVoidBigProjectile = Addressables.LoadAssetAsync<GameObject>("RoR2/DLC1/VoidMegaCrab/MissileVoidBigProjectile.prefab").WaitForCompletion();
             // The same source prefab is cloned a second time, this time networked, as the charged
             // cannon projectile tagged with the collapse damage type.
-            chargedBlackCannonProjectile = PrefabAPI.InstantiateClone(megacrabVoidBlackCannonImpact, "ChargedBlackCannonProjectile", true);
+            chargedBlackCannonProjectile = PrefabAPI.InstantiateClone(megaCrabBlackCannonProjectile, "ChargedBlackCannonProjectile", true);
             chargedBlackCannonProjectile.AddComponent<ModdedDamageTypeHolderComponent>().Add(collapse);
             ContentAddition.AddProjectile(chargedBlackCannonProjectile);
 
@@ -94,9 +94,9 @@ namespace PlayableDevastator
             missileProjectile.AddComponent<ModdedDamageTypeHolderComponent>().Add(missile);
             ContentAddition.AddProjectile(missileProjectile);
 
-            GameObject missileVoidStuckProjectile = Addressables.LoadAssetAsync<GameObject>("RoR2/DLC1/VoidMegaCrab/MegaCrabWhiteCannonStuckProjectile.prefab").WaitForCompletion();
+            GameObject megaCrabWhiteCannonStuckProjectile = Addressables.LoadAssetAsync<GameObject>("RoR2/DLC1/VoidMegaCrab/MegaCrabWhiteCannonStuckProjectile.prefab").WaitForCompletion();
 
-            missileStuckProjectile = PrefabAPI.InstantiateClone(missileVoidStuckProjectile, "VoidMissileStuckProjectile", true);
+            missileStuckProjectile = PrefabAPI.InstantiateClone(megaCrabWhiteCannonStuckProjectile, "VoidMissileStuckProjectile", true);
             var pc = missileStuckProjectile.GetComponent<ProjectileController>();
             // With prediction off, clients see only the instance the server spawns.
             pc.allowPrediction = false;
@@ -104,9 +104,9 @@ namespace PlayableDevastator
             // A small collider gives the stick component something to detect impacts with.
             missileStuckProjectile.AddComponent<SphereCollider>().radius = 0.5f;
             
-            var missileStickProjectile = missileStuckProjectile.AddComponent<ProjectileStickOnImpact>();
-            missileStickProjectile.ignoreWorld = false;
-            missileStickProjectile.ignoreCharacters = false;
+            var missileStickOnImpact = missileStuckProjectile.AddComponent<ProjectileStickOnImpact>();
+            missileStickOnImpact.ignoreWorld = false;
+            missileStickOnImpact.ignoreCharacters = false;
 
             var missileStuckImpactExplosion = missileStuckProjectile.GetComponent<ProjectileImpactExplosion>();
             // Once stuck, the projectile waits 2 seconds and then explodes, and its overall
@@ -121,9 +121,9 @@ namespace PlayableDevastator
             // The blast deals the full projectile damage and shows the void barnacle explosion on
             // both impact and detonation.
             missileStuckImpactExplosion.blastDamageCoefficient = 1f;
-            GameObject VoidBarnacleImpactExlplosion = Addressables.LoadAssetAsync<GameObject>("RoR2/DLC1/VoidBarnacle/VoidBarnacleImpactExplosion.prefab").WaitForCompletion();
-            missileStuckImpactExplosion.explosionEffect = VoidBarnacleImpactExlplosion;
-            missileStuckImpactExplosion.impactEffect = VoidBarnacleImpactExlplosion;
+            GameObject voidBarnacleImpactExplosion = Addressables.LoadAssetAsync<GameObject>("RoR2/DLC1/VoidBarnacle/VoidBarnacleImpactExplosion.prefab").WaitForCompletion();
+            missileStuckImpactExplosion.explosionEffect = voidBarnacleImpactExplosion;
+            missileStuckImpactExplosion.impactEffect = voidBarnacleImpactExplosion;
 
             missileStuckProjectile.AddComponent<ModdedDamageTypeHolderComponent>().Add(collapse);
 
