@@ -523,11 +523,8 @@ namespace RoR2
 
     public class NetworkedBodyAttachment : MonoBehaviour
     {
-        public GameObject attachedBodyObject;
-
         public void AttachToGameObjectAndSpawn(GameObject newAttachedBodyObject)
         {
-            attachedBodyObject = newAttachedBodyObject;
             transform.SetParent(newAttachedBodyObject.transform);
         }
     }
@@ -1161,7 +1158,6 @@ namespace RoR2.Projectile
     {
         public float damage;
         public bool crit;
-        public float force;
         public DamageColorIndex damageColorIndex;
         public DamageType damageType;
     }
@@ -1328,7 +1324,6 @@ namespace RoR2.Projectile
             controller.speed = speedOverride >= 0f ? speedOverride : projectile.GetComponent<ProjectileSimple>().desiredForwardSpeed;
             ProjectileDamage projectileDamage = projectile.GetComponent<ProjectileDamage>();
             projectileDamage.damage = damage;
-            projectileDamage.force = force;
             projectileDamage.crit = crit;
             projectileDamage.damageColorIndex = damageColorIndex;
             firedProjectiles.Add(projectile);
